@@ -126,7 +126,7 @@ namespace XMLBuilder
                               
             if (patternStr.IndexOf("f") == dLoc - 4)
             {
-                dest = dest + "\\valnorex" + index + ".xml";            
+                dest = dest + Path.DirectorySeparatorChar + "valnorex" + index + ".xml";            
                 writeXml(patternStr, menu, task, behavior, times, dest, mouseStart, controlStart, outlier, userID);                
             }
         }
@@ -135,12 +135,12 @@ namespace XMLBuilder
         {            
             if (File.Exists(fileDest))
             {
-                string[] temp = fileDest.Split('\\');
+                string[] temp = fileDest.Split(Path.DirectorySeparatorChar);
                 temp[temp.Length-1] = temp[temp.Length-1].Insert(0, menuType+task+behavior);
                 fileDest = temp[0];
                 for (int i = 1; i < temp.Length; i++)
                 {
-                    fileDest = fileDest + "\\" + temp[i];
+                    fileDest = fileDest + Path.DirectorySeparatorChar + temp[i];
                 }
             }
 

@@ -61,7 +61,7 @@ namespace XMLBuilder
         public void process()
         {
             ValnorexParser.processData thread = new ValnorexParser.processData(parser.process);
-            this.Invoke(thread, new object[] {this});
+            thread(this);
 
         }
 

@@ -38,8 +38,11 @@ namespace XMLBuilder
             reader.Close();
             
             string[] patternStrs = str.Split('\n');
-            dialog.ProgressBar.Minimum = 0;
-            dialog.ProgressBar.Maximum = patternStrs.Length;
+            dialog.BeginInvoke(new MethodInvoker(delegate
+            {
+                dialog.ProgressBar.Minimum = 0;
+                dialog.ProgressBar.Maximum = patternStrs.Length;
+            }));
             string task = null, menu = null, behavior = null;
             int[] times = null;
             string userID = null;
@@ -104,11 +107,17 @@ namespace XMLBuilder
                    createFile(patternStr, index, task, menu,behavior, times, outlier, userID);                    
                     index++;                   
                 }   
-                dialog.ProgressBar.Increment(1);
+                dialog.BeginInvoke(new MethodInvoker(delegate
+                {
+                    dialog.ProgressBar.Increment(1);
+                }));
             }
 
-            dialog.LabelText = "Complete";
-            dialog.cancel.Text = "OK";
+            dialog.BeginInvoke(new MethodInvoker(delegate
+            {
+                dialog.LabelText = "Complete";
+                dialog.cancel.Text = "OK";
+            }));
         }
 
         private void createFile(string patternStr, int index,  string task, string menu, string behavior, int[] times, bool outlier, string userID)

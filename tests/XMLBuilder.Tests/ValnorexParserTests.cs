@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
@@ -19,6 +20,7 @@ namespace XMLBuilder.Tests
             ValnorexParser parser = new ValnorexParser("2", folder);
             using (ProgressDialog dialog = new ProgressDialog(parser))
             {
+                dialog.Show();
                 parser.process(dialog);
             }
         }
@@ -40,6 +42,9 @@ namespace XMLBuilder.Tests
             dialog.Show();
             dialog.cancel.PerformClick();
             DateTime end = DateTime.Now.AddSeconds(30);
+            // the diagrams are written while the dialog's own thread only waits
+            while (!File.Exists(Path.Combine(folder, "valnorex3.xml")) && DateTime.Now < end)
+                Thread.Sleep(10);
             while (dialog.LabelText != "Complete" && DateTime.Now < end)
                 Application.DoEvents();
 

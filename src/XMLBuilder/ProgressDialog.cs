@@ -60,8 +60,7 @@ namespace XMLBuilder
 
         public void process()
         {
-            ValnorexParser.processData thread = new ValnorexParser.processData(parser.process);
-            thread(this);
+            parser.process(this);
 
         }
 

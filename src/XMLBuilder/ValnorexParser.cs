@@ -122,7 +122,7 @@ namespace XMLBuilder
 
         private void createFile(string patternStr, int index,  string task, string menu, string behavior, int[] times, bool outlier, string userID)
         {
-            string dest = ""+directory;
+            string dest = directory;
             int mouseStart = 0;
             int controlStart = 0;
             Regex regex = new Regex("[0-9]");            
